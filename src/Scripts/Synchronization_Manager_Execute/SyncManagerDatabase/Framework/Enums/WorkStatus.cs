@@ -1,0 +1,9 @@
+namespace SyncManagerDatabase.Framework.Enums
+{
+    public enum WorkStatus
+    {
+        Running,
+        Succeeded,
+        Failed
+    }
+}

@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS work (id uuid PRIMARY KEY, token uuid NOT NULL, status int);
