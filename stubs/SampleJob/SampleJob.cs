@@ -1,4 +1,4 @@
-// Stand-in for the sync job DLLs that the Sync Manager hands to SyncManagerExecute.
+// Stand-in for a sync job DLL.
 using System;
 
 namespace SampleJob

@@ -81,6 +81,7 @@ namespace SyncManagerExecute.Tests
             InsertWork();
             Assert.Equal(0, Run(_work, "http://localhost/", _token, "Missing.dll", "SampleJob.SampleJob", false));
             Assert.Contains("DLLPath: Missing.dll" + Environment.NewLine + "Type Name: SampleJob.SampleJob", EventLogEntry());
+            Assert.False(File.Exists(Path.Combine(_eventLog, "Application", "2.log")));
             Assert.Equal(WorkStatus.Failed, CEConnector.GetWorkStatus(new CEConnector(_token), _work));
         }
     }

@@ -58,6 +58,9 @@ namespace SyncManagerExecute
                     EventLog log = new EventLog();
                     log.Source = "Sync Manager Execute";
                     log.WriteEntry("DLLPath: " + _dllpath + Environment.NewLine + "Type Name: " + _typename + Environment.NewLine + e.Message + "\r\n" + e.StackTrace, EventLogEntryType.Error);
+                    if (_connector != null)
+                        CEConnector.UpdateWorkStatus(_connector, Guid.Parse(_workid), SyncManagerDatabase.Framework.Enums.WorkStatus.Failed);
+                    Environment.Exit(_fromAzureQueue ? _exitCode : 0);
                 }
                 if (!_fromAzureQueue)
                     CEConnector.UpdateWorkStatus(_connector, Guid.Parse(_workid), SyncManagerDatabase.Framework.Enums.WorkStatus.Running);
