@@ -47,8 +47,8 @@ namespace SyncManagerExecute
                     if (!_fromAzureQueue)
                         _connector = new CEConnector(Guid.Parse(_token));
 
-                    loadedassembly = System.Reflection.Assembly.LoadFrom(_dllpath);
-                    Type[] tt = loadedassembly.GetTypes();
+                    loadedassembly = Assembly.LoadFrom(_dllpath);
+                    loadedassembly.GetTypes();
                     loaded = loadedassembly.GetType(_typename);
                     dobject = Activator.CreateInstance(loaded);
                     arguments = new object[4] { _workid, _apiurl, _token, _verbose };
