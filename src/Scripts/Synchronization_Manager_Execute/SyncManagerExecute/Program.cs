@@ -30,7 +30,7 @@ namespace SyncManagerExecute
             {
                 Assembly loadedassembly = null;
                 Type loaded = null;
-                object dobject = null;
+                object instance = null;
                 Object[] arguments = null;
                 try
                 {
@@ -50,7 +50,7 @@ namespace SyncManagerExecute
                     loadedassembly = Assembly.LoadFrom(_dllpath);
                     loadedassembly.GetTypes();
                     loaded = loadedassembly.GetType(_typename);
-                    dobject = Activator.CreateInstance(loaded);
+                    instance = Activator.CreateInstance(loaded);
                     arguments = new object[4] { _workid, _apiurl, _token, _verbose };
                 }
                 catch (Exception e)
@@ -67,18 +67,18 @@ namespace SyncManagerExecute
 
                 try
                 {
-                    bool val = (bool)loaded.InvokeMember("Run",
+                    bool succeeded = (bool)loaded.InvokeMember("Run",
                         BindingFlags.InvokeMethod, null,
-                        dobject,
+                        instance,
                         arguments);
-                    if (!val)
+                    if (!succeeded)
                         if (_fromAzureQueue)
                             _exitCode = 1;
                         else
                             CEConnector.UpdateWorkStatus(_connector, Guid.Parse(_workid), SyncManagerDatabase.Framework.Enums.WorkStatus.Failed);
-                    if (val && _fromAzureQueue)
+                    if (succeeded && _fromAzureQueue)
                         _exitCode = 0;
-                    if (val && !_fromAzureQueue)
+                    if (succeeded && !_fromAzureQueue)
                         if (CEConnector.GetWorkStatus(_connector, Guid.Parse(_workid)) == SyncManagerDatabase.Framework.Enums.WorkStatus.Running)
                         {
                             CEConnector.UpdateWorkStatus(_connector, Guid.Parse(_workid), SyncManagerDatabase.Framework.Enums.WorkStatus.Succeeded);
